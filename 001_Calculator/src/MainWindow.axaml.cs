@@ -51,7 +51,7 @@ public partial class MainWindow : Window
         var trimmedCalcText = calculationText.TrimEnd();
 
         // 1. Reset po výsledku
-        var opEnum = input.ParseOperatorInput();
+        var opEnum = MathUtilities.ParseOperatorInput(input);
         // After a result, the expression is cleared. A non-operator input also resets the number
         // to 0, while an operator keeps the result as its left operand. Throughout this method,
         // opEnum == 0 means the input is not an operator.
@@ -172,7 +172,7 @@ public partial class MainWindow : Window
         }
 
         // 6. Diskrétní blokování faktoriálu
-        if (opEnum == MathConstants.Operators.Factor && numberText.EndsWith(new string('!', EMBEDDED_FACTORIAL_LIMIT))) return;
+        if (opEnum == MathConstants.Operators.Fact && numberText.EndsWith(new string('!', EMBEDDED_FACTORIAL_LIMIT))) return;
 
         // 7. KLÍČOVÉ: Diskrétní swap operátoru
         if (numberText == "0" && trimmedCalcText.Length > 0)
@@ -184,7 +184,7 @@ public partial class MainWindow : Window
             var hasLeftParenthesis = lastChar == '!' || (trimmedCalcText.LastIndexOf('|') != -1 && trimmedCalcText.Split('|').Length % 2 == 1);
             var isBinaryOperator = opEnum is MathConstants.Operators.Mul or MathConstants.Operators.Add or 
                 MathConstants.Operators.Sub or MathConstants.Operators.Div or 
-                MathConstants.Operators.Pow or MathConstants.Operators.NthRoot;
+                MathConstants.Operators.Pow or MathConstants.Operators.YRoot;
             if (isBinaryOperator && endsWithOperator && !hasLeftParenthesis)
             {
                 _expressionDisplay.Text = $"{trimmedCalcText[..^1].TrimEnd()} {(char)opEnum} ";
@@ -200,7 +200,7 @@ public partial class MainWindow : Window
 
         switch (opEnum)
         {
-            case MathConstants.Operators.Factor:
+            case MathConstants.Operators.Fact:
                 if (numberText.EndsWith('.')) _resultDisplay.Text = numberText[..^1];
                 _resultDisplay.Text += (char)opEnum;
                 break;
@@ -227,18 +227,18 @@ public partial class MainWindow : Window
             case MathConstants.Operators.Pi:
                 _resultDisplay.Text = numberText == "0" ? "π" : numberText + "π";
                 break;
-            case MathConstants.Operators.Equal:
+            case MathConstants.Operators.Eq:
                 ExecuteCalculation();
                 return;
             case MathConstants.Operators.Mul or MathConstants.Operators.Add or 
                  MathConstants.Operators.Sub or MathConstants.Operators.Div or 
-                 MathConstants.Operators.Pow or MathConstants.Operators.NthRoot:
+                 MathConstants.Operators.Pow or MathConstants.Operators.YRoot:
                 _resultDisplay.Text += $" {(char)opEnum} ";
                 break;
         }
         // Binary operators and bars move the whole display into the expression and reset it to 0.
         // π and ! stay on the display so more can follow, e.g. "2π" or "5!!".
-        if (opEnum != 0 && opEnum != MathConstants.Operators.Pi && opEnum != MathConstants.Operators.Factor)
+        if (opEnum != 0 && opEnum != MathConstants.Operators.Pi && opEnum != MathConstants.Operators.Fact)
             SetHistory(_expressionDisplay.Text + _resultDisplay.Text, "0");
     }
 
@@ -348,7 +348,7 @@ public partial class MainWindow : Window
         {
             if (isFirstToken)
             {
-                if (op.Operator == MathConstants.Operators.Factor && op.FactorialNumber.HasValue)
+                if (op.Operator == MathConstants.Operators.Fact && op.FactorialNumber.HasValue)
                     flatStack.Add(op.FactorialNumber.Value); // Předloží se jako číslo před operátor
                 else if (op.Number1.HasValue)
                     flatStack.Add(op.Number1.Value);
@@ -357,13 +357,13 @@ public partial class MainWindow : Window
             }
 
             // Factorial is postfix and adds no right operand.
-            if (op.Operator == MathConstants.Operators.Factor)
+            if (op.Operator == MathConstants.Operators.Fact)
             {
-                flatStack.Add(MathConstants.Operators.Factor);
+                flatStack.Add(MathConstants.Operators.Fact);
                 continue;
             }
 
-            if (op.Operator is MathConstants.Operators.Equal or MathConstants.Operators.Abs or MathConstants.Operators.Pi)
+            if (op.Operator is MathConstants.Operators.Eq or MathConstants.Operators.Abs or MathConstants.Operators.Pi)
             {
                 flatStack.Add(op.Operator);
             }
@@ -382,10 +382,10 @@ public partial class MainWindow : Window
             if (operatorsStack.Count == 0) return;
             var op = operatorsStack.Pop();
 
-            if (op == MathConstants.Operators.Factor || op == MathConstants.Operators.Abs || op == MathConstants.Operators.Pi)
+            if (op == MathConstants.Operators.Fact || op == MathConstants.Operators.Abs || op == MathConstants.Operators.Pi)
             {
                 var num = values.Count > 0 ? values.Pop() : null;
-                if (op == MathConstants.Operators.Factor)
+                if (op == MathConstants.Operators.Fact)
                 {
                     if (num == null) throw new InvalidOperationException("Chybí operand faktoriálu.");
                     BigInteger bIntVal;
@@ -394,7 +394,7 @@ public partial class MainWindow : Window
                     if (num is BigInteger b) bIntVal = b;
                     else if (num is double d && !double.IsNaN(d) && !double.IsInfinity(d) && d == Math.Truncate(d)) bIntVal = new BigInteger(d);
                     else throw new InvalidOperationException("Faktoriál lze počítat pouze z celých kladných čísel.");
-                    values.Push(Mathlib.MathUtilities.Calculate(bIntVal, null, MathConstants.Operators.Factor));
+                    values.Push(Mathlib.MathUtilities.Calculate(bIntVal, null, MathConstants.Operators.Fact));
                 }
                 else if (op == MathConstants.Operators.Abs)
                 {
@@ -409,7 +409,7 @@ public partial class MainWindow : Window
                 return;
             }
 
-            if (op == MathConstants.Operators.Equal) return;
+            if (op == MathConstants.Operators.Eq) return;
 
             var right = values.Count > 0 ? values.Pop() : null;
             var left = values.Count > 0 ? values.Pop() : null;

@@ -68,7 +68,7 @@ namespace Stddev
 
             // Dividing by count - 1 gives the sample variance. For 2 and 4 the mean is 3, the
             // squared deviations sum to 2, and 2 / 1 gives a variance of 2.
-            double variance = MathOperations.Div(sumSquaredDiff, MathOperations.Sub(count, 1));
+            double variance = MathOperations.Div(sumSquaredDiff, MathOperations.Sub((double)count, 1));
 
             double stdDev = MathOperations.YRoot(2, variance);
 
