@@ -370,6 +370,7 @@ public partial class MainWindow : Window
             else
             {
                 flatStack.Add(op.Operator);
+                if (op.OpensAbs) flatStack.Add(MathConstants.Operators.Noop); // Otevírací | jako závorka
                 if (op.Number2.HasValue) flatStack.Add(op.Number2.Value); // Běžný bezpečný pravý vstup
             }
         }
@@ -449,7 +450,10 @@ public partial class MainWindow : Window
             }
             else if (token is MathConstants.Operators op)
             {
-                int currentPriority = (op == MathConstants.Operators.Abs) ? 100 : GetPriority(op);
+                // Noop marks a bar opened after a binary operator. It is stacked without applying
+                // anything, and its int.MaxValue priority stops every later operator like an
+                // opening parenthesis until the closing bar removes it.
+                int currentPriority = (op == MathConstants.Operators.Abs) ? 100 : op == MathConstants.Operators.Noop ? -1 : GetPriority(op);
 
                 while (operatorsStack.Count > 0)
                 {
@@ -459,6 +463,8 @@ public partial class MainWindow : Window
                     if (GetPriority(operatorsStack.Peek()) > currentPriority) break;
                     ApplyOperator();
                 }
+                if (op == MathConstants.Operators.Abs && operatorsStack.Count > 0 && operatorsStack.Peek() == MathConstants.Operators.Noop)
+                    operatorsStack.Pop();
                 operatorsStack.Push(op);
             }
         }

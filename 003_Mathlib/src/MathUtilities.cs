@@ -8,7 +8,7 @@ namespace Mathlib
         /// <summary>
         /// One parsed step. Binary operators fill Number1 and Number2; Pi, Abs and Eq use only
         /// Number1; Fact uses FactorialNumber. OperationIndex numbers the steps from 0 in the order
-        /// they appear.
+        /// they appear. OpensAbs marks a binary step whose right operand opens a bar, e.g. "3*|2-5|".
         /// </summary>
         public struct Operation
         {
@@ -18,6 +18,7 @@ namespace Mathlib
             public BigInteger OperationIndex;
 
             public MathConstants.Operators Operator;
+            public bool OpensAbs;
             
             /// <summary>
             /// Used only for factorials, so both double operands stay null.
@@ -171,16 +172,20 @@ namespace Mathlib
                     // A trailing operator such as "2+" has no right operand.
                     if (index >= s0.Length) throw new InvalidOperationException("Chybí druhý operand pro operátor: " + s);
 
-                    // rightNum is null when the token does not parse as a double, e.g. "2*π" gives
-                    // Mul with Number2 null.
+                    bool opensAbs = s0[index] == '|';
                     rightNum = parseStringToNumber(false, ref index, spans, out current); 
+                    // A token made only of π, with an optional leading minus, is ±π to the number
+                    // of π, e.g. "2*ππ" gives Mul with Number2 = π².
+                    if (rightNum == null && current.TrimStart('-').Trim((char)MathConstants.Operators.Pi).Length == 0)
+                        rightNum = MathOperations.Mul(current.StartsWith('-') ? -1 : 1, MathOperations.Pow(MathConstants.PI, current.TrimStart('-').Length));
 
                     operations.Add(new Operation()
                     {
                         Number1 = leftNum,
                         Number2 = rightNum,
                         Operator = currentOp,
-                        OperationIndex = i0++
+                        OperationIndex = i0++,
+                        OpensAbs = opensAbs
                     });
             
                     // Neighbouring binary steps share an operand: "1+2*3" gives Add(1, 2) and then
