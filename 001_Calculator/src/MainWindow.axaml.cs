@@ -185,6 +185,12 @@ public partial class MainWindow : Window
             var isBinaryOperator = opEnum is MathConstants.Operators.Mul or MathConstants.Operators.Add or 
                 MathConstants.Operators.Sub or MathConstants.Operators.Div or 
                 MathConstants.Operators.Pow or MathConstants.Operators.YRoot;
+            // A '!' after a closed bar or another '!' joins the expression, e.g. "|5|" gives "|5|!".
+            if (opEnum == MathConstants.Operators.Fact && hasLeftParenthesis && lastChar is '|' or '!')
+            {
+                _expressionDisplay.Text = trimmedCalcText + (char)opEnum;
+                return;
+            }
             if (isBinaryOperator && endsWithOperator && !hasLeftParenthesis)
             {
                 _expressionDisplay.Text = $"{trimmedCalcText[..^1].TrimEnd()} {(char)opEnum} ";
