@@ -49,6 +49,22 @@ public class CalculatorTests
         Assert.Equal((expression, result), Displays(window));
     }
 
+    [AvaloniaTheory]
+    [InlineData("1 + - π =", "1 + -π =", "-2.14159265358979")]
+    [InlineData("2 * π π =", "2 * ππ =", "19.7392088021787")]
+    [InlineData("5 - 8 |x| =", "5 - |8| =", "-3")]
+    [InlineData("3 * |x| 2 - 5 =", "3 * |2 - 5| =", "9")]
+    [InlineData("- 5 |x| * - 3 |x| =", "|-5| * |-3| =", "15")]
+    [InlineData("|x| 2 - 5 |x| =", "|2 - |5|| =", "3")]
+    [InlineData("3 |x| x! x! =", "|3|!! =", "720")]
+    [InlineData("5 |x| x! + 1 =", "|5|! + 1 =", "121")]
+    public void PiAndBarsAfterAnOperatorAndFactorialAfterABar(string captions, string expression, string result)
+    {
+        var window = Open();
+        Click(window, captions);
+        Assert.Equal((expression, result), Displays(window));
+    }
+
     [AvaloniaFact]
     public void KeyboardEntersTheExpression()
     {
