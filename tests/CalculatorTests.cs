@@ -58,12 +58,8 @@ public class CalculatorTests
     [InlineData("|x| 2 - 5 |x| =", "|2 - |5|| =", "3")]
     [InlineData("3 |x| x! x! =", "|3|!! =", "720")]
     [InlineData("5 |x| x! + 1 =", "|5|! + 1 =", "121")]
-    public void PiAndBarsAfterAnOperatorAndFactorialAfterABar(string captions, string expression, string result)
-    {
-        var window = Open();
-        Click(window, captions);
-        Assert.Equal((expression, result), Displays(window));
-    }
+    public void PiAndBarsAfterAnOperatorAndFactorialAfterABar(string captions, string expression, string result) =>
+        ButtonsEnterAndEvaluateTheExpression(captions, expression, result);
 
     [AvaloniaFact]
     public void KeyboardEntersTheExpression()
