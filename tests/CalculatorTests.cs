@@ -42,6 +42,8 @@ public class CalculatorTests
     [InlineData("2 π =", "2π =", "6.28318530717959")]
     [InlineData("1 2 Del + 3 =", "1 + 3 =", "4")]
     [InlineData("9 + C 2 =", "2 =", "2")]
+    [InlineData("5 |x| xⁿ 2 =", "|5| ^ 2 =", "25")]
+    [InlineData("5 |x| + * 2 =", "|5| * 2 =", "10")]
     public void ButtonsEnterAndEvaluateTheExpression(string captions, string expression, string result)
     {
         var window = Open();

@@ -178,10 +178,9 @@ public partial class MainWindow : Window
         if (numberText == "0" && trimmedCalcText.Length > 0)
         {
             var lastChar = trimmedCalcText[^1];
-            // An even bar count with at least one bar, or a trailing '!', stops a new binary
-            // operator from replacing the last operator. In that case the operator is appended
-            // after it instead.
-            var hasLeftParenthesis = lastChar == '!' || (trimmedCalcText.LastIndexOf('|') != -1 && trimmedCalcText.Split('|').Length % 2 == 1);
+            // A trailing closing bar (an even bar count) or '!' stops a new binary operator from
+            // replacing it. In that case the operator is appended after it instead.
+            var hasLeftParenthesis = lastChar == '!' || (lastChar == '|' && trimmedCalcText.Split('|').Length % 2 == 1);
             var isBinaryOperator = opEnum is MathConstants.Operators.Mul or MathConstants.Operators.Add or 
                 MathConstants.Operators.Sub or MathConstants.Operators.Div or 
                 MathConstants.Operators.Pow or MathConstants.Operators.YRoot;
@@ -199,7 +198,7 @@ public partial class MainWindow : Window
             
             if (isBinaryOperator)
             {
-                _expressionDisplay.Text = $"{trimmedCalcText} {input} ";
+                _expressionDisplay.Text = $"{trimmedCalcText} {(char)opEnum} ";
                 return;
             }
         }
