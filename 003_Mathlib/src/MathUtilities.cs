@@ -79,8 +79,9 @@ namespace Mathlib
             ReadOnlySpan<char> spans = s0.AsSpan();
             // Leading π characters of the first token become Pi steps, and current is cut to what
             // follows them. For example, "π" gives a null leftNum and one Pi step, which Calculate
-            // treats as 1·π.
+            // treats as 1·π, while a leading minus makes leftNum -1, so "-π" gives -1·π.
             double? leftNum = parseStringToNumber(true, ref index, spans, out string current);
+            if (leftNum == null && current.StartsWith("-π", StringComparison.Ordinal)) { leftNum = -1; current = current[1..]; }
             for (int i = 0; i < current.Length; i++)
             {
                 if (current[i] == (char)MathConstants.Operators.Pi)
