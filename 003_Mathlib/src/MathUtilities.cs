@@ -89,7 +89,8 @@ namespace Mathlib
                     operations.Add(new Operation()
                     {
                         Number1 = leftNum,
-                        Operator = MathConstants.Operators.Pi
+                        Operator = MathConstants.Operators.Pi,
+                        OperationIndex = i0++
                     });
                 }
                 else
