@@ -17,6 +17,7 @@ public class MathlibTests
         Assert.Throws<ArgumentException>(() => MathOperations.YRoot(2, -4));
         Assert.Throws<ArgumentException>(() => MathOperations.Pow(0.0, -1));
         Assert.Throws<ArithmeticException>(() => MathOperations.Pow(-8, 0.5));
+        Assert.Throws<ArithmeticException>(() => MathOperations.YRoot(2.5, -32));
     }
 
     [Fact]
@@ -25,6 +26,7 @@ public class MathlibTests
         Assert.Equal(2, MathOperations.YRoot(3, 8));
         Assert.Equal(-2, MathOperations.YRoot(5, -32), 12);
         Assert.Equal(2, MathOperations.YRoot(4, 16), 12);
+        Assert.Equal(16, MathOperations.YRoot(0.5, -4), 12);
     }
 
     [Fact]

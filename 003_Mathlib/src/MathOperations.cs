@@ -143,11 +143,12 @@ public class MathOperations
         if (b == 2) return Math.Sqrt(a);
         if (b == 3) return Math.Cbrt(a);
         // Jakákoli liché odmocňování záporného čísla
-        if (a < 0 && b % 2 != 0) return Pow(Abs(a), 1 / b) * -1;
+        if (a < 0 && Math.Abs(b % 2) == 1) return Pow(Abs(a), 1 / b) * -1;
     
-        // Reached only with a non-negative radicand. A negative radicand with any index that is
-        // not an even whole number, including 2.5, returns earlier as -(|a|^(1/b)); for example b
-        // = 5, a = -32 gives -2. A zero radicand with a negative index throws from Pow.
+        // An odd whole index with a negative radicand returns earlier as -(|a|^(1/b)); for example
+        // b = 5, a = -32 gives -2. Any other negative radicand goes to Pow, so b = 0.5, a = -4
+        // gives 16 and b = 2.5 throws, as no real root exists. A zero radicand with a negative
+        // index throws from Pow.
         return Pow(a, 1 / b);
     }
     /// <summary>
