@@ -26,11 +26,11 @@ public class StddevTests
 
     [Theory]
     [InlineData("2 x 4", "Neplatny vstup")]
-    [InlineData("5", "nejmene 2 cisla")]
+    [InlineData("5", "Pro vypocet jsou potreba nejmene 2 cisla")]
     public void RejectsBadInput(string input, string error)
     {
         var (output, stderr) = Run(input);
         Assert.Equal("", output);
-        Assert.Contains(error, stderr);
+        Assert.Equal(error, stderr.Trim());
     }
 }

@@ -35,7 +35,15 @@ namespace Stddev
                 }
             }
 
-            Console.WriteLine(Stddev.Calculate(numbers.ToArray()));
+            try
+            {
+                Console.WriteLine(Stddev.Calculate(numbers.ToArray()));
+            }
+            catch (InvalidOperationException ex)
+            {
+                // Fewer than two numbers print the message like a bad token does.
+                Console.Error.WriteLine(ex.Message);
+            }
         }
     }
 
