@@ -45,6 +45,7 @@ public class CalculatorTests
     [InlineData("5 |x| xⁿ 2 =", "|5| ^ 2 =", "25")]
     [InlineData("5 |x| + * 2 =", "|5| * 2 =", "10")]
     [InlineData("- π + 1 =", "-π + 1 =", "-2.14159265358979")]
+    [InlineData("2 + 0 . 5 =", "2 + 0.5 =", "2.5")]
     public void ButtonsEnterAndEvaluateTheExpression(string captions, string expression, string result)
     {
         var window = Open();

@@ -136,6 +136,11 @@ public partial class MainWindow : Window
         if (numberText.Length > 20 && (opEnum == 0 || opEnum == MathConstants.Operators.Pi))
             return;
         
+        // A '0' that the 0 key left on the expression returns to the display once the number goes
+        // on, e.g. "2 + 0" with "." gives "2 + " with "0.", and with 5 gives "2 + " with 5.
+        if (numberText == "0" && (input == "." || input != "0" && int.TryParse(input, out _)) && calculationText.Length > 1 && calculationText[^1] == '0' && calculationText[^2] is ' ' or '|')
+            SetHistory(calculationText[..^1], numberText);
+
         // 4. Logika pro desetinnou tečku
         if (input == ".")
         {
