@@ -190,7 +190,7 @@ public partial class MainWindow : Window
                 MathConstants.Operators.Sub or MathConstants.Operators.Div or 
                 MathConstants.Operators.Pow or MathConstants.Operators.YRoot;
             // A '!' after a closed bar or another '!' joins the expression, e.g. "|5|" gives "|5|!".
-            if (opEnum == MathConstants.Operators.Fact && hasLeftParenthesis && lastChar is '|' or '!')
+            if (opEnum == MathConstants.Operators.Fact && hasLeftParenthesis)
             {
                 _expressionDisplay.Text = trimmedCalcText + (char)opEnum;
                 return;
