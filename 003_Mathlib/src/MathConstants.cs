@@ -17,7 +17,7 @@ namespace Mathlib
             YRoot = '√',
             Abs = '|',
             Fact = '!',
-            Pi = 960,
+            Pi = 'π',
             Eq = '='
         }
         /// <summary>
@@ -42,7 +42,7 @@ namespace Mathlib
         /// <summary>
         /// Matematické konstanty
         /// </summary>
-        public const double PI = 3.141592653589793;
+        public const double PI = Math.PI;
         /// <summary>
         /// Podporované operátory
         /// </summary>
