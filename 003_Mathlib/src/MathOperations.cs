@@ -23,7 +23,7 @@ public class MathOperations
         double result = a + b;
         // Finite operands can still overflow; double.MaxValue + double.MaxValue is infinity, which
         // is reported as an overflow instead of being returned.
-        if (double.IsInfinity(a + b))
+        if (double.IsInfinity(result))
             throw new OverflowException($"Výsledek překročil limity double (od {double.MinValue} do {double.MaxValue})");
     
         return result;
@@ -43,7 +43,7 @@ public class MathOperations
         Validate(a);
         Validate(b);
         double result = a - b;
-        if (double.IsInfinity(a - b))
+        if (double.IsInfinity(result))
             throw new OverflowException($"Výsledek překročil limity double (od {double.MinValue} do {double.MaxValue})");
 
         return result;
@@ -90,7 +90,7 @@ public class MathOperations
         Validate(a);
         Validate(b);
         double result = a * b;
-        if (double.IsInfinity(a * b)) throw new OverflowException("Výsledek násobení překročil limity double.");
+        if (double.IsInfinity(result)) throw new OverflowException("Výsledek násobení překročil limity double.");
         return result;
     }
     /// <summary> 
