@@ -44,19 +44,19 @@ namespace Mathlib
                 throw new ArgumentException("Výraz nesmí být prázdný", nameof(s));
         
             // Only plain spaces are removed; any other whitespace makes the expression invalid.
-            string s0 = s.Replace(" ", "");
+            string withoutSpaces = s.Replace(" ", "");
             int openedAbsBrackets = 0;
             bool willBeOpeningAbs = true;
             // A bar opens at the start or after a binary operator, and closes after anything else.
             // For example, "2+|3" leaves one bar open and becomes "2+|3|". A negative count, from
             // more closing than opening bars, appends nothing.
-            for (int i = 0; i < s0.Length; i++)
+            for (int i = 0; i < withoutSpaces.Length; i++)
             {
-                char c = s0[i];
+                char c = withoutSpaces[i];
                 if (c == '|')
                 {
                     // Adjacent bars such as "||" are rejected.
-                    if (i > 0 && s0[i-1] == '|') throw new FormatException("Neplatný formát operace Abs");
+                    if (i > 0 && withoutSpaces[i-1] == '|') throw new FormatException("Neplatný formát operace Abs");
                     if (willBeOpeningAbs) openedAbsBrackets++;
                     else openedAbsBrackets--;
                     continue;
@@ -69,18 +69,18 @@ namespace Mathlib
             }
 
             // Doplnění zpátky uzavřených závorek |x|
-            if (openedAbsBrackets > 0) s0 += new string('|', openedAbsBrackets);
+            if (openedAbsBrackets > 0) withoutSpaces += new string('|', openedAbsBrackets);
             // Also appended to s, which is passed by ref, so the caller sees the completed
             // expression with its spaces kept.
             if (openedAbsBrackets > 0) s += new string('|', openedAbsBrackets);
             List<Operation> operations = new List<Operation>();
-            BigInteger i0 = 0;
+            BigInteger operationIndex = 0;
             int index = 0;
-            ReadOnlySpan<char> spans = s0.AsSpan();
+            ReadOnlySpan<char> expressionSpan = withoutSpaces.AsSpan();
             // Leading π characters of the first token become Pi steps, and current is cut to what
             // follows them. For example, "π" gives a null leftNum and one Pi step, which Calculate
             // treats as 1·π, while a leading minus makes leftNum -1, so "-π" gives -1·π.
-            double? leftNum = parseStringToNumber(true, ref index, spans, out string current);
+            double? leftNum = parseStringToNumber(true, ref index, expressionSpan, out string current);
             if (leftNum == null && current.StartsWith("-π", StringComparison.Ordinal)) { leftNum = -1; current = current[1..]; }
             for (int i = 0; i < current.Length; i++)
             {
@@ -90,7 +90,7 @@ namespace Mathlib
                     {
                         Number1 = leftNum,
                         Operator = MathConstants.Operators.Pi,
-                        OperationIndex = i0++
+                        OperationIndex = operationIndex++
                     });
                 }
                 else
@@ -100,7 +100,7 @@ namespace Mathlib
                 }
             }
             // A lone number yields a single Eq step, e.g. "5" gives Eq with Number1 = 5.
-            if(index >= s0.Length)
+            if(index >= withoutSpaces.Length)
             {
                 operations.Add(new Operation()
                 {
@@ -110,22 +110,22 @@ namespace Mathlib
                 return operations;
             }
 
-            while (index < s0.Length)
+            while (index < withoutSpaces.Length)
             {
-                if (!IsOperator(s0[index])) throw new InvalidOperationException("Neplatný výraz: " + s);
+                if (!IsOperator(withoutSpaces[index])) throw new InvalidOperationException("Neplatný výraz: " + s);
                 // The character casts straight to the enum because the enum values are the
                 // operator characters.
-                MathConstants.Operators currentOp = (MathConstants.Operators)s0[index++];
+                MathConstants.Operators currentOp = (MathConstants.Operators)withoutSpaces[index++];
 
                 // Specialita: Když je faktorial, tak tam není operátor, jenom tam má být uvedeno '!' za číslem
                 if (currentOp == MathConstants.Operators.Fact)
                 {
                     // Tohle kontroluje, jestli je před operací faktoriál double, aby se dal napsat sytnaktický cukr (5!! => (5!)!
-                    if (s0[index - 2] == '!')
+                    if (withoutSpaces[index - 2] == '!')
                         operations.Add(new Operation
                         {
                             Operator = MathConstants.Operators.Fact,
-                            OperationIndex = i0++
+                            OperationIndex = operationIndex++
                         }); 
                     else
                     {
@@ -134,15 +134,15 @@ namespace Mathlib
                         // bare Fact. current is the last number token read even when bars follow
                         // it, so "|3|!" takes 3. A zero fraction is dropped, so "5.0!" works,
                         // while "5.5!" fails to parse and throws.
-                        string[] check = current.Split('.');
-                        if (check.Length > 1 && BigInteger.TryParse(check[1], CultureInfo.InvariantCulture, out BigInteger test) && test == 0)
-                            current = check[0];
+                        string[] numberParts = current.Split('.');
+                        if (numberParts.Length > 1 && BigInteger.TryParse(numberParts[1], CultureInfo.InvariantCulture, out BigInteger fraction) && fraction == 0)
+                            current = numberParts[0];
                         if (!BigInteger.TryParse(current, CultureInfo.InvariantCulture, out BigInteger intLeftHand))
                             throw new FormatException("Neplatné první číslo: " + current);
                         // leftNum is left unchanged, so a following binary step carries the number
                         // before the !. For example, "3!+2" gives Fact 3, then Add with Number1 =
                         // 3 and Number2 = 2.
-                        operations.Add(new Operation(intLeftHand, i0++));
+                        operations.Add(new Operation(intLeftHand, operationIndex++));
                     }
                 }
                 // Jakýkoli binární operátor
@@ -164,7 +164,7 @@ namespace Mathlib
                                 Number1 = leftNum,
                                 Number2 = null,
                                 Operator = currentOp,
-                                OperationIndex = i0++
+                                OperationIndex = operationIndex++
                             });
                             leftNum = null;
                             continue;
@@ -172,10 +172,10 @@ namespace Mathlib
                     }
 
                     // A trailing operator such as "2+" has no right operand.
-                    if (index >= s0.Length) throw new InvalidOperationException("Chybí druhý operand pro operátor: " + s);
+                    if (index >= withoutSpaces.Length) throw new InvalidOperationException("Chybí druhý operand pro operátor: " + s);
 
-                    bool opensAbs = s0[index] == '|';
-                    rightNum = parseStringToNumber(false, ref index, spans, out current); 
+                    bool opensAbs = withoutSpaces[index] == '|';
+                    rightNum = parseStringToNumber(false, ref index, expressionSpan, out current); 
                     // A token made only of π, with an optional leading minus, is ±π to the number
                     // of π, e.g. "2*ππ" gives Mul with Number2 = π².
                     if (rightNum == null && current.TrimStart('-').Trim((char)MathConstants.Operators.Pi).Length == 0)
@@ -186,7 +186,7 @@ namespace Mathlib
                         Number1 = leftNum,
                         Number2 = rightNum,
                         Operator = currentOp,
-                        OperationIndex = i0++,
+                        OperationIndex = operationIndex++,
                         OpensAbs = opensAbs
                     });
             
