@@ -302,13 +302,11 @@ namespace Mathlib
         /// <exception cref="FormatException">Nevalidní nebo neparsovatelný string na číslo</exception>
         internal static double? parseStringToNumber(bool isFirstNumber, ref int index, ReadOnlySpan<char> expressionSpan, out string parsedToken)
         {
-            // Opening bars are skipped and start is reset after them, so bars never enter the
+            // Opening bars are skipped and the token starts after them, so bars never enter the
             // token.
-            int start = index;
-            
             while (index < expressionSpan.Length && expressionSpan[index] == '|') index++;
             
-            start = index;
+            int start = index;
             // One leading minus belongs to the number, so "2--3" gives Sub(2, -3) and "-3+1"
             // starts with -3.
             if (index < expressionSpan.Length && expressionSpan[index] == '-') index++;
