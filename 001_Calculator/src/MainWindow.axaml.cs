@@ -54,12 +54,12 @@ public partial class MainWindow : Window
         var opEnum = MathUtilities.ParseOperatorInput(input);
         // After a result, the expression is cleared. A non-operator input also resets the number
         // to 0, while an operator keeps the result as its left operand. Throughout this method,
-        // opEnum == 0 means the input is not an operator.
+        // Noop means the input is not an operator.
         if (trimmedCalcText.EndsWith('='))
         {
             calculationText = "";
             trimmedCalcText = "";
-            if (opEnum == 0)
+            if (opEnum == MathConstants.Operators.Noop)
             {
                 numberText = "0";
             }
@@ -133,7 +133,7 @@ public partial class MainWindow : Window
         }
         
         // 3. Omezení
-        if (numberText.Length > 20 && (opEnum == 0 || opEnum == MathConstants.Operators.Pi))
+        if (numberText.Length > 20 && (opEnum == MathConstants.Operators.Noop || opEnum == MathConstants.Operators.Pi))
             return;
         
         // A '0' that the 0 key left on the expression returns to the display once the number goes
@@ -248,7 +248,7 @@ public partial class MainWindow : Window
         }
         // Binary operators and bars move the whole display into the expression and reset it to 0.
         // π and ! stay on the display so more can follow, e.g. "2π" or "5!!".
-        if (opEnum != 0 && opEnum != MathConstants.Operators.Pi && opEnum != MathConstants.Operators.Fact)
+        if (opEnum != MathConstants.Operators.Noop && opEnum != MathConstants.Operators.Pi && opEnum != MathConstants.Operators.Fact)
             SetHistory(_expressionDisplay.Text + _resultDisplay.Text, "0");
     }
 
