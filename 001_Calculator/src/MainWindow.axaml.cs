@@ -185,17 +185,17 @@ public partial class MainWindow : Window
             var lastChar = trimmedCalcText[^1];
             // A trailing closing bar (an even bar count) or '!' stops a new binary operator from
             // replacing it. In that case the operator is appended after it instead.
-            var hasLeftParenthesis = lastChar == '!' || (lastChar == '|' && trimmedCalcText.Split('|').Length % 2 == 1);
+            var endsWithClosedOperand = lastChar == '!' || (lastChar == '|' && trimmedCalcText.Split('|').Length % 2 == 1);
             var isBinaryOperator = opEnum is MathConstants.Operators.Mul or MathConstants.Operators.Add or 
                 MathConstants.Operators.Sub or MathConstants.Operators.Div or 
                 MathConstants.Operators.Pow or MathConstants.Operators.YRoot;
             // A '!' after a closed bar or another '!' joins the expression, e.g. "|5|" gives "|5|!".
-            if (opEnum == MathConstants.Operators.Fact && hasLeftParenthesis)
+            if (opEnum == MathConstants.Operators.Fact && endsWithClosedOperand)
             {
                 _expressionDisplay.Text = trimmedCalcText + (char)opEnum;
                 return;
             }
-            if (isBinaryOperator && endsWithOperator && !hasLeftParenthesis)
+            if (isBinaryOperator && endsWithOperator && !endsWithClosedOperand)
             {
                 _expressionDisplay.Text = $"{trimmedCalcText[..^1].TrimEnd()} {(char)opEnum} ";
                 return;
