@@ -348,7 +348,7 @@ public partial class MainWindow : Window
         
         operations.Sort((a, b) => a.OperationIndex.CompareTo(b.OperationIndex));
 
-        var flatStack = new List<object>();
+        var tokens = new List<object>();
         bool isFirstToken = true;
 
         // Only the first operation's left operand (or FactorialNumber) is used. Each later
@@ -359,9 +359,9 @@ public partial class MainWindow : Window
             if (isFirstToken)
             {
                 if (op.Operator == MathConstants.Operators.Fact && op.FactorialNumber.HasValue)
-                    flatStack.Add(op.FactorialNumber.Value); // Předloží se jako číslo před operátor
+                    tokens.Add(op.FactorialNumber.Value); // Předloží se jako číslo před operátor
                 else if (op.Number1.HasValue)
-                    flatStack.Add(op.Number1.Value);
+                    tokens.Add(op.Number1.Value);
                 
                 isFirstToken = false;
             }
@@ -369,19 +369,19 @@ public partial class MainWindow : Window
             // Factorial is postfix and adds no right operand.
             if (op.Operator == MathConstants.Operators.Fact)
             {
-                flatStack.Add(MathConstants.Operators.Fact);
+                tokens.Add(MathConstants.Operators.Fact);
                 continue;
             }
 
             if (op.Operator is MathConstants.Operators.Eq or MathConstants.Operators.Abs or MathConstants.Operators.Pi)
             {
-                flatStack.Add(op.Operator);
+                tokens.Add(op.Operator);
             }
             else
             {
-                flatStack.Add(op.Operator);
-                if (op.OpensAbs) flatStack.Add(MathConstants.Operators.Noop); // Otevírací | jako závorka
-                if (op.Number2.HasValue) flatStack.Add(op.Number2.Value); // Běžný bezpečný pravý vstup
+                tokens.Add(op.Operator);
+                if (op.OpensAbs) tokens.Add(MathConstants.Operators.Noop); // Otevírací | jako závorka
+                if (op.Number2.HasValue) tokens.Add(op.Number2.Value); // Běžný bezpečný pravý vstup
             }
         }
         
@@ -448,7 +448,7 @@ public partial class MainWindow : Window
             values.Push(Mathlib.MathUtilities.Calculate(new MathUtilities.Operation { Number1 = lDouble, Number2 = rDouble, Operator = op, OperationIndex = 0 }));
         }
         
-        foreach (var token in flatStack)
+        foreach (var token in tokens)
         {
             if (token is double d)
             {
