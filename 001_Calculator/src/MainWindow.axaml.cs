@@ -50,7 +50,7 @@ public partial class MainWindow : Window
         var calculationText = _expressionDisplay.Text ?? "";
         var trimmedCalcText = calculationText.TrimEnd();
 
-        // 1. Reset po výsledku
+        // Reset po výsledku
         var opEnum = MathUtilities.ParseOperatorInput(input);
         // After a result, the expression is cleared. A non-operator input also resets the number
         // to 0, while an operator keeps the result as its left operand. Throughout this method,
@@ -75,7 +75,7 @@ public partial class MainWindow : Window
             if(input == "C") return;
         }
         
-        // 2. Mazání (Del)
+        // Mazání (Del)
         if (input == "Del")
         {
             if (numberText == "-")
@@ -110,7 +110,7 @@ public partial class MainWindow : Window
             return;
         }
         
-        // 3. Záporné číslo za operátorem a hned proto znaménko -
+        // Záporné číslo za operátorem a hned proto znaménko -
         var endsWithOperator = trimmedCalcText.Length > 0 && Array.IndexOf(MathConstants.SupportedOperators, trimmedCalcText[^1]) >= 0;
         if (input == "-")
         {
@@ -132,7 +132,7 @@ public partial class MainWindow : Window
             }
         }
         
-        // 3. Omezení
+        // Omezení
         if (numberText.Length > 20 && (opEnum == MathConstants.Operators.Noop || opEnum == MathConstants.Operators.Pi))
             return;
         
@@ -141,7 +141,7 @@ public partial class MainWindow : Window
         if (numberText == "0" && (input == "." || input != "0" && int.TryParse(input, out _)) && calculationText.Length > 1 && calculationText[^1] == '0' && calculationText[^2] is ' ' or '|')
             SetHistory(calculationText[..^1], numberText);
 
-        // 4. Logika pro desetinnou tečku
+        // Logika pro desetinnou tečku
         if (input == ".")
         {
             if (numberText.EndsWith('π') || numberText.EndsWith('!')) return;
@@ -155,7 +155,7 @@ public partial class MainWindow : Window
             return;
         }
 
-        // 5. Číslice
+        // Číslice
         if (int.TryParse(input, out _))
         {
             // With the display at 0, pressing 0 toggles a trailing '0' on the expression instead
@@ -176,10 +176,10 @@ public partial class MainWindow : Window
             return;
         }
 
-        // 6. Diskrétní blokování faktoriálu
+        // Diskrétní blokování faktoriálu
         if (opEnum == MathConstants.Operators.Fact && numberText.EndsWith(new string('!', EMBEDDED_FACTORIAL_LIMIT))) return;
 
-        // 7. KLÍČOVÉ: Diskrétní swap operátoru
+        // Diskrétní swap operátoru
         if (numberText == "0" && trimmedCalcText.Length > 0)
         {
             var lastChar = trimmedCalcText[^1];
